@@ -1,0 +1,4 @@
+// UserManager.cs names this namespace; nothing in it is called.
+namespace common.Network
+{
+}
