@@ -214,7 +214,7 @@ public class ProcessGuard : MonoBehaviour
     /// </summary>
     public static void Kill()
     {
-        ProcessGuard guard = FindObjectOfType<ProcessGuard>() as ProcessGuard;
+        ProcessGuard guard = FindObjectOfType<ProcessGuard>();
         if (guard != null)
         {
             try
@@ -233,7 +233,7 @@ public class ProcessGuard : MonoBehaviour
     /// </summary>
     public static void ExitForUpdate()
     {
-        ProcessGuard guard = FindObjectOfType<ProcessGuard>() as ProcessGuard;
+        ProcessGuard guard = FindObjectOfType<ProcessGuard>();
         if (guard != null)
         {
             try
