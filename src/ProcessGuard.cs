@@ -61,12 +61,12 @@ public class ProcessGuard : MonoBehaviour
     {
         // Lookup uses the name without ".exe", since process names carry no extension. If several
         // guards run, only the first is adopted.
-        Process[] processs = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(GuardProcessName));
-        if (processs.Length == 0)
+        Process[] processes = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(GuardProcessName));
+        if (processes.Length == 0)
         {
             return null;
         }
-        return processs[0];
+        return processes[0];
     }
     /// <summary>
     /// 启动进程守卫
@@ -192,13 +192,13 @@ public class ProcessGuard : MonoBehaviour
     void CloseGuardProcess()
     {
         RemoveTimer();
-        Process[] processs = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(GuardProcessName));
-        for (int i = 0; i < processs.Length; i++)
+        Process[] processes = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(GuardProcessName));
+        for (int i = 0; i < processes.Length; i++)
         {
             try
             {
-                Log.Instance.Info("关闭进程守卫,Pid:" + processs[i].Id.ToString());
-                processs[i].Kill();
+                Log.Instance.Info("关闭进程守卫,Pid:" + processes[i].Id.ToString());
+                processes[i].Kill();
             }
             catch
             {
